@@ -26,6 +26,26 @@ namespace CstmFrickBrd.Util
     }
 
     /// <summary>
+    /// SetupAPI installation function codes (DIF_*).
+    /// </summary>
+    internal enum DiFunction
+    {
+        PropertyChange = 0x12
+    }
+
+    /// <summary>
+    /// SetupAPI state changes of a device (DICS_*).
+    /// </summary>
+    internal enum StateChangeAction
+    {
+        Enable = 1,
+        Disable = 2,
+        PropChange = 3,
+        Start = 4,
+        Stop = 5
+    }
+
+    /// <summary>
     /// Field order matters because structs use sequential layout when marshaled.
     /// </summary>
     internal struct DeviceInfoData

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using CstmFrickBrd.Model;
-using CstmFrickBrd.Model.Save;
+using static CstmFrickBrd.Model.Save;
 using CstmFrickBrd.Util;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -426,10 +426,9 @@ namespace CstmFrickBrd.View {
             foreach (var child in gridChilds) {
                 UtilWpf.RunAllChild(child, ele => {
                     if (ele is FrameworkElement fwel) {
-                        // Per the check here, only descendants that return a non-null ContainsTag
-                        // result for "AlwaysVisible" are hidden, and all other descendants are
-                        // left as they are.
-                        if (UtilWindow.ContainsTag(fwel, "AlwaysVisible") == null) {
+                        // Every descendant is hidden except those tagged "AlwaysVisible", so only
+                        // the current group's labels, shown below, stay on screen.
+                        if (UtilWindow.ContainsTag(fwel, "AlwaysVisible") != null) {
                             return;
                         }
                         fwel.Visibility = Visibility.Hidden;
