@@ -44,17 +44,20 @@ namespace CstmFrickBrd.Util {
       SetWindowLong(hwnd, GWL_EXSTYLE, GetWindowLong(hwnd, GWL_EXSTYLE) | WS_EX_NOACTIVATE);
     }
 
+    // HwndSource keeps its hooks by weak reference only, so the hook is held here.
+    private static readonly HwndSourceHook NoActivateHook = (IntPtr h, int msg, IntPtr w, IntPtr l, ref bool handled) => {
+      if (msg != WM_MOUSEACTIVATE) return IntPtr.Zero;
+      handled = true;
+      return new IntPtr(MA_NOACTIVATE);
+    };
+
     /// <summary>
     /// Keeps the window non-activating: a mouse activation is answered with MA_NOACTIVATE.
     /// </summary>
     public static void Load(Window window) {
       var hwnd = new WindowInteropHelper(window).Handle;
       SetNotActiveWindow(hwnd);
-      HwndSource.FromHwnd(hwnd)?.AddHook((IntPtr h, int msg, IntPtr w, IntPtr l, ref bool handled) => {
-        if (msg != WM_MOUSEACTIVATE) return IntPtr.Zero;
-        handled = true;
-        return new IntPtr(MA_NOACTIVATE);
-      });
+      HwndSource.FromHwnd(hwnd)?.AddHook(NoActivateHook);
     }
 
     /// <summary>

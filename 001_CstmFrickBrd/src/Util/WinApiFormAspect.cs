@@ -24,6 +24,8 @@ namespace CstmFrickBrd.Util {
     private readonly Window window;
     private readonly System.Windows.Forms.Form form;
     private readonly FormHook formHook;
+    // HwndSource keeps its hooks by weak reference only, so the hook is held here.
+    private readonly HwndSourceHook windowHook;
 
     /// <summary>Whether the ratio is kept now.</summary>
     public Func<bool> FunCSyncFlag { get; set; } = () => false;
@@ -35,7 +37,8 @@ namespace CstmFrickBrd.Util {
     public WinApiFormAspect(Window window) {
       this.window = window;
       CalcAspectRate();
-      HwndSource.FromHwnd(new WindowInteropHelper(window).Handle)?.AddHook(WndProc);
+      windowHook = WndProc;
+      HwndSource.FromHwnd(new WindowInteropHelper(window).Handle)?.AddHook(windowHook);
     }
 
     public WinApiFormAspect(System.Windows.Forms.Form form) {

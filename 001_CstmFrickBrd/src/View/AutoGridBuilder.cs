@@ -13,8 +13,8 @@ namespace CstmFrickBrd.View {
     /// </summary>
     public class AutoGridBuilder {
         /// <summary>Style keys the key design (Save.Data.KeyDesignXaml) defines.</summary>
-        public static readonly string StyleCenter = "KeyCenterLabel";
-        public static readonly string StyleFlick = "KeyFlickLabel";
+        private const string StyleCenter = "KeyCenterLabel";
+        private const string StyleFlick = "KeyFlickLabel";
 
         /// <summary>
         /// Gives the grid the columns and rows the keys' positions need and puts, for every group
