@@ -32,8 +32,10 @@ namespace Tests
             Directory.Delete(workDir, true);
         }
 
-        private T Field<T>(string name) =>
-            (T)typeof(TaskNotify.Form).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        private T Field<T>(string name) => Field<T>(form, name);
+
+        private static T Field<T>(TaskNotify.Form tray, string name) =>
+            (T)typeof(TaskNotify.Form).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tray);
 
         private string[] Texts() => Field<ContextMenuStrip>("menu").Items.Cast<ToolStripItem>().Select(i => i.Text).ToArray();
 
@@ -135,7 +137,7 @@ namespace Tests
             {
                 using (var tray = new TaskNotify.Form())
                 {
-                    var menu = (ContextMenuStrip)typeof(TaskNotify.Form).GetField("menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tray);
+                    var menu = Field<ContextMenuStrip>(tray, "menu");
                     EventHandler once = null;
                     once = (s, e) => { Application.Idle -= once; Click(menu, "タスクトレイ終了"); };
                     Application.Idle += once;

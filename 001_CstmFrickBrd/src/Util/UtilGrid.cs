@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -10,9 +11,9 @@ namespace CstmFrickBrd.Util {
     /// idle, so the column and row definitions the keys add right after this call are counted.
     /// </summary>
     public static void DrawGridLine(Grid grid, SolidColorBrush brush) {
-      grid.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, (System.Action)(() => {
-        var cols = System.Math.Max(1, grid.ColumnDefinitions.Count);
-        var rows = System.Math.Max(1, grid.RowDefinitions.Count);
+      grid.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, (Action)(() => {
+        var cols = Math.Max(1, grid.ColumnDefinitions.Count);
+        var rows = Math.Max(1, grid.RowDefinitions.Count);
         for (int col = 0; col < cols; col++) {
           for (int row = 0; row < rows; row++) {
             var line = new Border {
