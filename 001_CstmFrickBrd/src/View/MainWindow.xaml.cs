@@ -851,8 +851,10 @@ namespace CstmFrickBrd.View {
         }
 
         private void Rerun() {
-            // PrevKeyInfo is null until some other key has been sent, so SendKey gets null on a
-            // first use of 1080.
+            // PrevKeyInfo is null until some other key has been sent; then there is nothing to resend.
+            if (PrevKeyInfo == null) {
+                return;
+            }
             SendKey(PrevKeyInfo);
         }
 
@@ -1088,8 +1090,7 @@ namespace CstmFrickBrd.View {
                 }
 
                 DispatcherTimer pressTimer = new DispatcherTimer();
-                // Timers are kept in the list for StopTimers and are never removed, so the list
-                // grows with every long press.
+                // Timers are kept in the list until StopTimers stops and drops them.
                 pressTimerList.Add(pressTimer);
                 pressTimer.Interval = new TimeSpan(0, 0, 0, 0, Data.KeyIntarvalMs);
                 pressTimer.Tag = pointInfo;
@@ -1126,6 +1127,7 @@ namespace CstmFrickBrd.View {
             // A copy of the list is iterated, because a tick handler could add to pressTimerList
             // during the loop.
             Enumerable.ToList(pressTimerList).ForEach(e => e.Stop());
+            pressTimerList.Clear();
         }
 
         /// <summary>

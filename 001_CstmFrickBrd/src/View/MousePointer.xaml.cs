@@ -53,6 +53,7 @@ namespace CstmFrickBrd.View {
                 c.Draw(g, r);
             }
             var hBitmap = bitmap.GetHbitmap();
+            bitmap.Dispose();
             image.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                                             hBitmap,
                                             IntPtr.Zero,

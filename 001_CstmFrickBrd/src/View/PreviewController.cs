@@ -70,9 +70,8 @@ namespace CstmFrickBrd.View {
             System.Windows.Input.Stylus.SetIsTapFeedbackEnabled(preview, false);
             System.Windows.Input.Stylus.SetIsPressAndHoldEnabled(preview, false);
             System.Windows.Input.Stylus.SetIsFlicksEnabled(preview, false);
-            // The handle is read while the window may not have one yet; the value depends on
-            // whether the window has already been created.
-            WinApi.SetNotActiveWindow(new WindowInteropHelper(this.preview).Handle);
+            // The preview has not been shown yet, so its handle is created here for the style.
+            WinApi.SetNotActiveWindow(new WindowInteropHelper(this.preview).EnsureHandle());
             this.preview.Visibility = Visibility.Hidden;
             // A null content turns every public method except Hidden and Close into a no-op.
             this.content = this.preview?.Content;

@@ -505,7 +505,7 @@ namespace CstmFrickBrd.View
       // Opacity is reset each time, so a new call starts the fade again from fully visible.
       toolTip.Opacity = 1.0;
       toolTip.Placement = System.Windows.Controls.Primitives.PlacementMode.Relative;
-      toolTip.PlacementTarget = this.saveMessage;
+      toolTip.PlacementTarget = elem;
       toolTip.IsOpen          = true;
       // Opacity drops by 0.01 per step from 1.0 until it is below 0.5, which is about 51 steps.
       // With a 20 ms delay this is roughly 1 second, and with 70 ms it is roughly 3.6 seconds.
