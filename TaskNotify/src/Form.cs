@@ -56,7 +56,7 @@ namespace TaskNotify
             }
             catch (Exception ex)
             {
-                ShowBallon(ex.Message);
+                ShowBalloon(ex.Message);
             }
         }
         #endregion
@@ -95,7 +95,7 @@ namespace TaskNotify
                 menu.Items.RemoveAt(0);
                 return;
             }
-            ShowBallon("これ以上削除できません。");
+            ShowBalloon("これ以上削除できません。");
         }
         /// <summary>
         /// 新規画面
@@ -118,7 +118,7 @@ namespace TaskNotify
         /// バルーン表示
         /// </summary>
         /// <param name="str"></param>
-        private void ShowBallon(string str)
+        private void ShowBalloon(string str)
         {
             notifyIcon.BalloonTipText = str;
             // The timeout is in milliseconds: 30 * 1000 is 30 seconds. Windows may clamp how long
@@ -182,7 +182,7 @@ namespace TaskNotify
             }
             catch (Exception ex)
             {
-                ShowBallon(ex.Message);
+                ShowBalloon(ex.Message);
             }
 
             return OriginalFileName;
@@ -207,7 +207,7 @@ namespace TaskNotify
             }
             catch (Exception ex)
             {
-                ShowBallon(ex.Message);
+                ShowBalloon(ex.Message);
             }
             // Callers get an empty string on any failure, so such processes never match a GUID
             // comparison.

@@ -18,7 +18,7 @@ namespace TaskNotify
             //Mutexのインスタンスを作成
             System.Threading.Mutex mutex = new System.Threading.Mutex(false, MutexStr);
 
-            bool Dup = false;
+            bool hasHandle = false;
 
             try
             {
@@ -26,16 +26,16 @@ namespace TaskNotify
                 {
                     // A zero timeout returns at once. True means this copy now owns the mutex, and
                     // false means another copy holds it.
-                    Dup = mutex.WaitOne(0, false);
+                    hasHandle = mutex.WaitOne(0, false);
                 }
                 catch (AbandonedMutexException)
                 {
                     //放棄されたMutexを取得したとき
-                    Dup = true;
+                    hasHandle = true;
                 }
 
                 //Mutexの所有権を要求
-                if (Dup == false)
+                if (hasHandle == false)
                 {
                     return;
                 }
@@ -51,7 +51,7 @@ namespace TaskNotify
             finally
             {
                 //Mutexを解放する
-                if (Dup)
+                if (hasHandle)
                 {
                     // Only the owning thread may release the mutex, so the release is guarded by
                     // ownership.
