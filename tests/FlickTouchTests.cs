@@ -46,12 +46,12 @@ namespace Tests
             Assert.Equal("ヤ", UtilKeys.GetChangeSmallJChar("ャ"));
             Assert.Equal("ka", UtilKeys.GetChangeSmallJChar("ka"));
 
-            Assert.Equal("ga", UtilKeys.GetDakudenChar("ka"));
-            Assert.Equal("vu", UtilKeys.GetDakudenChar("u"));
-            Assert.Equal("ga", UtilKeys.GetDakudenChar("ga"));
+            Assert.Equal("ga", UtilKeys.GetDakutenChar("ka"));
+            Assert.Equal("vu", UtilKeys.GetDakutenChar("u"));
+            Assert.Equal("ga", UtilKeys.GetDakutenChar("ga"));
 
-            Assert.Equal("pa", UtilKeys.GetHanDakudenChar("ha"));
-            Assert.Equal("ka", UtilKeys.GetHanDakudenChar("ka"));
+            Assert.Equal("pa", UtilKeys.GetHanDakutenChar("ha"));
+            Assert.Equal("ka", UtilKeys.GetHanDakutenChar("ka"));
         }
 
         [Fact]
@@ -66,7 +66,7 @@ namespace Tests
             Assert.Contains("BlackT1.xaml", designs);
             Assert.Contains(designs, d => d.Contains("Picture"));
             Assert.DoesNotContain("DefaultKD.xaml", designs);
-            Assert.Equal(new[] { "DefaultKD.xaml" }, UtilConfDir.GetKeyXmalList());
+            Assert.Equal(new[] { "DefaultKD.xaml" }, UtilConfDir.GetKeyXamlList());
             Assert.Equal(new[] { "DefaultTenKey.xml" }, UtilConfDir.GetXmlList());
             Assert.Equal(new[] { "DefaultPV.xaml" }, UtilConfDir.GetPreviewXamlList());
         }
@@ -98,7 +98,7 @@ namespace Tests
             var keyDesign = XDocument.Load(Path.Combine(UtilConfDir.DesignDir, "DefaultKD.xaml"));
             Assert.Subset(Keys(keyDesign).ToHashSet(), new[] { "KeyCenterLabel", "KeyFlickLabel" }.ToHashSet());
 
-            var preview = XDocument.Load(Path.Combine(UtilConfDir.PreviewDesignXmlDir, "DefaultPV.xaml"));
+            var preview = XDocument.Load(Path.Combine(UtilConfDir.PreviewDesignXamlDir, "DefaultPV.xaml"));
             Assert.Contains("RelativeFromFinger", Keys(preview));
             Assert.All(new[] { "labelUp", "labelLeft", "labelCenter", "labelRight", "labelDown" },
                 name => Assert.NotNull(Named(preview, name)));

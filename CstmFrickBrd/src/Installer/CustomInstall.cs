@@ -24,9 +24,9 @@ namespace CstmFrickBrd.Installer {
         base.Install(stateSaver);
 
         // Path of the installed executable. It becomes the scheduled task's action.
-        string targetDir = Context.Parameters["assemblypath"];
+        string assemblyPath = Context.Parameters["assemblypath"];
 
-        registTask(targetDir);
+        RegisterTask(assemblyPath);
 
       } catch (Exception e) {
         MessageBox.Show(e.ToString());
@@ -73,7 +73,7 @@ namespace CstmFrickBrd.Installer {
     }
 
     /// <summary>
-    /// Deletes the task by the same name registTask used. COM objects are released in finally,
+    /// Deletes the task by the same name RegisterTask used. COM objects are released in finally,
     /// folder before service.
     /// </summary>
     static void RemoveTask() {
@@ -111,7 +111,7 @@ namespace CstmFrickBrd.Installer {
     /// タスクスケジューラ参照元
     /// https://msdn.microsoft.com/ja-jp/library/windows/desktop/aa446766(v=vs.85).aspx#creating_net_clr_tasks
     /// </summary>
-    public void registTask(string exePath) {
+    public void RegisterTask(string exePath) {
       // Registers a task that runs the executable at the highest run level under the installing
       // user's interactive token, so starting the task runs the app elevated.
       ITaskService service = null;

@@ -6,14 +6,14 @@ namespace CstmFrickBrd.Model {
     public int Code { get; }
     public bool Pressed { get; }
     public string KeyStr { get; }
-    public string Luncher { get; }
+    public string Launcher { get; }
     public string Args { get; }
 
     public KeyInfo(int code, bool press, string value, string launch, string args) {
       Code = code;
       Pressed = press;
       KeyStr = value;
-      Luncher = launch;
+      Launcher = launch;
       Args = args;
     }
   }

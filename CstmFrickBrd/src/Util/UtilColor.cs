@@ -11,7 +11,7 @@ namespace CstmFrickBrd.Util
         /// Accepts forms such as "#FF202020" or a named color like "Red"; an unparsable string
         /// throws.
         /// </summary>
-        public static SolidColorBrush convArgbToBrush(string argb)
+        public static SolidColorBrush ConvArgbToBrush(string argb)
         {
             return new SolidColorBrush((Color)ColorConverter.ConvertFromString(argb));
         }

@@ -24,7 +24,7 @@ namespace CstmFrickBrd.Util {
     public static string XmlDir { get; } = Path.Combine(ExeDir, "Xml");
 
     /// <summary>Preview designs.</summary>
-    public static string PreviewDesignXmlDir { get; } = Path.Combine(ExeDir, "Preview");
+    public static string PreviewDesignXamlDir { get; } = Path.Combine(ExeDir, "Preview");
 
     /// <summary>Pictures, relative to the program, as a relative Uri resolves it.</summary>
     public static string PictureDir { get; } = "Picture";
@@ -46,7 +46,7 @@ namespace CstmFrickBrd.Util {
       return Files(DesignDir, "*.xaml").Where(f => !f.EndsWith(KeyDesignSuffix)).ToList();
     }
 
-    public static List<string> GetKeyXmalList() {
+    public static List<string> GetKeyXamlList() {
       return Files(DesignDir, "*" + KeyDesignSuffix).ToList();
     }
 
@@ -55,7 +55,7 @@ namespace CstmFrickBrd.Util {
     }
 
     public static List<string> GetPreviewXamlList() {
-      return Files(PreviewDesignXmlDir, "*.xaml").ToList();
+      return Files(PreviewDesignXamlDir, "*.xaml").ToList();
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ namespace CstmFrickBrd.Util {
     /// <summary>
     /// Runs the action. On an exception the text built from it is logged and shown to the user.
     /// </summary>
-    public static void Catch2(Action action, Func<Exception, string> message) {
+    public static void CatchAndShow(Action action, Func<Exception, string> message) {
       try {
         action();
       } catch (Exception ex) {

@@ -12,11 +12,11 @@ namespace CstmFrickBrd.Util {
     private const int VK_MENU = 0x12;
     private const int VK_LWIN = 0x5B;
 
-    public static bool AlterFlag { get; set; } = false;
-    public static bool CntrlFlag { get; set; } = false;
+    public static bool AltFlag { get; set; } = false;
+    public static bool CtrlFlag { get; set; } = false;
     public static bool ShiftFlag { get; set; } = false;
-    public static bool capsFlag { get; set; } = false;
-    public static bool WindwFlag { get; set; } = false;
+    public static bool CapsFlag { get; set; } = false;
+    public static bool WinFlag { get; set; } = false;
     public static bool OtherFlag { get; set; } = false;
     /// <summary>
     /// Last text typed through Send, kept so the case, small-kana and voicing helpers can erase it
@@ -63,9 +63,9 @@ namespace CstmFrickBrd.Util {
       showWindow.Invoke("WinFlag", false);
 
       ShiftFlag = false;
-      CntrlFlag = false;
-      AlterFlag = false;
-      WindwFlag = false;
+      CtrlFlag = false;
+      AltFlag = false;
+      WinFlag = false;
       ClearPressed();
     }
 
@@ -74,17 +74,17 @@ namespace CstmFrickBrd.Util {
     /// nothing is down.
     /// </summary>
     internal static void ClearPressed() {
-      WinApi.sendKeyUp(VK_SHIFT);
-      WinApi.sendKeyUp(VK_CONTROL);
-      WinApi.sendKeyUp(VK_MENU);
-      WinApi.sendKeyUp(VK_LWIN);
+      WinApi.SendKeyUp(VK_SHIFT);
+      WinApi.SendKeyUp(VK_CONTROL);
+      WinApi.SendKeyUp(VK_MENU);
+      WinApi.SendKeyUp(VK_LWIN);
     }
 
     /// <summary>
     /// pressed=true treats the key as a latch that alternates down and up on each call.
     /// pressed=false sends a single full keystroke.
     /// </summary>
-    public static void Send2(int key, bool pressed, Action<string, bool> showWindow) {
+    public static void SendVirtualKey(int key, bool pressed, Action<string, bool> showWindow) {
       if (pressed) {
         switch (key) {
           case VK_SHIFT:
@@ -92,15 +92,15 @@ namespace CstmFrickBrd.Util {
             return;
 
           case VK_CONTROL:
-            CntrlFlag = ToggleKey("CtrlFlag", CntrlFlag, key, showWindow);
+            CtrlFlag = ToggleKey("CtrlFlag", CtrlFlag, key, showWindow);
             return;
 
           case VK_MENU:
-            AlterFlag = ToggleKey("AltFlag", AlterFlag, key, showWindow);
+            AltFlag = ToggleKey("AltFlag", AltFlag, key, showWindow);
             return;
 
           case VK_LWIN:
-            WindwFlag = ToggleKey("WinFlag", WindwFlag, key, showWindow);
+            WinFlag = ToggleKey("WinFlag", WinFlag, key, showWindow);
             return;
 
           // All non-modifier latched keys share one OtherFlag. Latching key A and then key B
@@ -110,7 +110,7 @@ namespace CstmFrickBrd.Util {
             return;
         }
       } else {
-        WinApi.sendKey(key);
+        WinApi.SendKey(key);
       }
     }
 
@@ -123,9 +123,9 @@ namespace CstmFrickBrd.Util {
       var ret = !flag;
       showWindow.Invoke(flagStr, ret);
       if (ret)
-        WinApi.sendKeyDown(key);
+        WinApi.SendKeyDown(key);
       else 
-        WinApi.sendKeyUp(key);
+        WinApi.SendKeyUp(key);
       return ret;
     }
 
@@ -139,7 +139,7 @@ namespace CstmFrickBrd.Util {
       string bfstr = char.IsUpper(JustBeforeChar[0]) ? JustBeforeChar.ToLower() : JustBeforeChar.ToUpper();
       if (!string.IsNullOrEmpty(bfstr)) {
         SendWait("{BS}");
-        SendWait(bfstr.ToString());
+        SendWait(bfstr);
         JustBeforeChar = bfstr;
       }
     }
@@ -151,7 +151,7 @@ namespace CstmFrickBrd.Util {
       if (!string.IsNullOrEmpty(JustBeforeChar)) {
         string bfstr = GetChangeSmallJChar(JustBeforeChar);
         SendWait("{BS}");
-        SendWait(bfstr.ToString());
+        SendWait(bfstr);
         JustBeforeChar = bfstr;
       }
     }
@@ -162,17 +162,17 @@ namespace CstmFrickBrd.Util {
     /// </summary>
     public static void ChangeDakuten() {
       if (!string.IsNullOrEmpty(JustBeforeChar)) {
-        var chgStr = GetDakudenChar(JustBeforeChar);
+        var chgStr = GetDakutenChar(JustBeforeChar);
         SendWait("{BS}");
-        SendWait(chgStr.ToString());
+        SendWait(chgStr);
         JustBeforeChar = chgStr;
       }
     }
     public static void ChangeHanDakuten() {
       if (!string.IsNullOrEmpty(JustBeforeChar)) {
-        var chgStr = GetHanDakudenChar(JustBeforeChar);
+        var chgStr = GetHanDakutenChar(JustBeforeChar);
         SendWait("{BS}");
-        SendWait(chgStr.ToString());
+        SendWait(chgStr);
         JustBeforeChar = chgStr;
       }
     }
@@ -406,7 +406,7 @@ namespace CstmFrickBrd.Util {
     /// <summary>
     /// 濁点
     /// </summary>
-    public static string GetDakudenChar(string ch) {
+    public static string GetDakutenChar(string ch) {
       // One-way only: "ga" does not map back to "ka". "u" becomes "vu", the voiced form.
       switch (ch) {
         case "u": return "vu";
@@ -438,7 +438,7 @@ namespace CstmFrickBrd.Util {
     /// <summary>
     /// 半濁点
     /// </summary>
-    public static string GetHanDakudenChar(string ch) {
+    public static string GetHanDakutenChar(string ch) {
       // "ba" is not mapped, so applying dakuten and then handakuten leaves "ba".
       switch (ch) {
         case "ha": return "pa";

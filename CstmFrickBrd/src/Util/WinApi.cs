@@ -69,17 +69,17 @@ namespace CstmFrickBrd.Util {
       return open != IntPtr.Zero ? ImeMode.Japanese : ImeMode.English;
     }
 
-    public static void sendKeyDown(int vk) {
+    public static void SendKeyDown(int vk) {
       keybd_event((byte)vk, 0, 0, UIntPtr.Zero);
     }
 
-    public static void sendKeyUp(int vk) {
+    public static void SendKeyUp(int vk) {
       keybd_event((byte)vk, 0, KEYEVENTF_KEYUP, UIntPtr.Zero);
     }
 
-    public static void sendKey(int vk) {
-      sendKeyDown(vk);
-      sendKeyUp(vk);
+    public static void SendKey(int vk) {
+      SendKeyDown(vk);
+      SendKeyUp(vk);
     }
 
     /// <summary>

@@ -6,7 +6,7 @@ using System.Windows.Interop;
 namespace CstmFrickBrd.Util {
   /// <summary>
   /// Keeps the width/height ratio of a window (WPF) or a form (Windows Forms) while the user
-  /// resizes it by its frame, as long as FunCSyncFlag() is true.
+  /// resizes it by its frame, as long as FuncSyncFlag() is true.
   /// </summary>
   public class WinApiFormAspect {
     private const int WM_SIZING = 0x0214;
@@ -28,7 +28,7 @@ namespace CstmFrickBrd.Util {
     private readonly HwndSourceHook windowHook;
 
     /// <summary>Whether the ratio is kept now.</summary>
-    public Func<bool> FunCSyncFlag { get; set; } = () => false;
+    public Func<bool> FuncSyncFlag { get; set; } = () => false;
 
     /// <summary>Width divided by height.</summary>
     public double Value { get; private set; } = 1;
@@ -70,7 +70,7 @@ namespace CstmFrickBrd.Util {
     /// sets the height from the width.
     /// </summary>
     private void KeepRate(IntPtr wParam, IntPtr lParam) {
-      if (!FunCSyncFlag() || double.IsNaN(Value) || Value <= 0) return;
+      if (!FuncSyncFlag() || double.IsNaN(Value) || Value <= 0) return;
       var rect = Marshal.PtrToStructure<RECT>(lParam);
       var edge = wParam.ToInt32();
       if (edge == WMSZ_TOP || edge == WMSZ_BOTTOM) {

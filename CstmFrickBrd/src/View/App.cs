@@ -20,7 +20,7 @@ namespace CstmFrickBrd.View {
         public static void Main(string[] args) {
             var app = new App { ShutdownMode = ShutdownMode.OnMainWindowClose };
             app.Startup += (s, e) => {
-                UtilExcept.Catch2(
+                UtilExcept.CatchAndShow(
                     () => app.Start(e.Args),
                     ex => "起動処理に失敗しました。エラー内容=" + ex.Message
                 );

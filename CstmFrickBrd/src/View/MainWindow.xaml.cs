@@ -53,7 +53,7 @@ namespace CstmFrickBrd.View {
 
         private List<DispatcherTimer> pressTimerList = new List<DispatcherTimer>();
 
-        private FrameworkElement[] gridChilds;
+        private FrameworkElement[] gridChildren;
 
         private Task taskFontStretch;
 
@@ -72,7 +72,7 @@ namespace CstmFrickBrd.View {
         public WinApiFormAspect AspectRate { get; set; }
         public bool isFormSizeChanged = true;
 
-        public Size PrevWindowsize { get; set; }
+        public Size PrevWindowSize { get; set; }
 
         public KeyInfo PrevKeyInfo { get; private set; }
 
@@ -94,7 +94,7 @@ namespace CstmFrickBrd.View {
         /// <param name="sender">イベントソース</param>
         /// <param name="e">イベントデータ</param>
         private void Window_Loaded(object sender, EventArgs e) {
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                 () => Init()
                 , ex => "起動処理に失敗しました。エラー内容=" + ex.Message
                 );
@@ -106,7 +106,7 @@ namespace CstmFrickBrd.View {
         /// <param name="sender">イベントソース</param>
         /// <param name="e">イベントデータ</param>
         private void Window_Closing(object sender, EventArgs e) {
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                 () => Finish()
                 , ex => "保存データの書き込みに失敗しました。ウインドウ位置・サイズが保存できませんでした。エラーの内容=" + ex.Message
                 );
@@ -121,7 +121,7 @@ namespace CstmFrickBrd.View {
         /// <param name="e">イベントデータ</param>
         private void Button_Click_Switch_Lang(object sender, RoutedEventArgs e) {
             UtilExcept.Catch(
-                () => UtilKeys.Send2(25, false, (a, b) => { return; }),
+                () => UtilKeys.SendVirtualKey(25, false, (a, b) => { return; }),
                 "言語切り替えボタンを検知。"
                 );
         }
@@ -190,7 +190,7 @@ namespace CstmFrickBrd.View {
         /// </summary>
         /// <param name="sender">イベントソース</param>
         /// <param name="e">イベントデータ</param>
-        private void gridLable_TouchDown(object sender, TouchEventArgs e) {
+        private void gridLabel_TouchDown(object sender, TouchEventArgs e) {
             UtilExcept.Catch(
                 () => ExecTouchDown(sender, e)
                 , "<TD>"
@@ -254,7 +254,7 @@ namespace CstmFrickBrd.View {
         /// <param name="sender">イベントソース</param>
         /// <param name="e">イベントデータ</param>
         private void Window_LocationChanged(object sender, EventArgs e) {
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                 () => {
                     previewCtrl.MoveSynch(window.Top, window.Left);
                 },
@@ -268,7 +268,7 @@ namespace CstmFrickBrd.View {
         /// <param name="sender">イベントソース</param>
         /// <param name="e">イベントデータ</param>
         private void PressTimer_Tick(object sender, EventArgs e) {
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                 () => OnLongPress(sender, e),
                 ex => ex.Message
             );
@@ -280,7 +280,7 @@ namespace CstmFrickBrd.View {
         /// <param name="sender">イベントソース</param>
         /// <param name="e">イベントデータ</param>
         private void TouchDevice_Deactivated(object sender, EventArgs e) {
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                 () => StopTimers(),
                 ex => ex.Message
             );
@@ -292,7 +292,7 @@ namespace CstmFrickBrd.View {
         /// <param name="sender">イベントソース</param>
         /// <param name="e">イベントデータ</param>
         private void MouseButton_Click(object sender, RoutedEventArgs e) {
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                 () => MouseFormToggle(),
                 ex => ex.Message
             );
@@ -322,7 +322,7 @@ namespace CstmFrickBrd.View {
             while (currentState == null) {
                 await Task.Delay(50);
             }
-            // This must follow BuildCacheBorders, because it walks gridChilds, which is null
+            // This must follow BuildCacheBorders, because it walks gridChildren, which is null
             // before that call.
             ChangeVisibleGridInternals();
 
@@ -355,7 +355,7 @@ namespace CstmFrickBrd.View {
         }
 
         public void BuildCacheBorders() {
-            gridChilds =
+            gridChildren =
                 Enumerable.ToArray(
                     Enumerable.Where(
                         Enumerable.Cast<FrameworkElement>(MainGrid.Children)
@@ -376,8 +376,8 @@ namespace CstmFrickBrd.View {
         /// タッチイベント周りを作る。
         /// </summary>
         public void BuildTouchEvent() {
-            IEnumerable<System.Drawing.Point> pointes = MakePoints();
-            foreach (var point in pointes) {
+            IEnumerable<System.Drawing.Point> points = MakePoints();
+            foreach (var point in points) {
                 // One nearly transparent Border per cell is placed above the content at Z 9. Its
                 // alpha of 0x01 keeps it hit-testable, which a fully transparent or null
                 // background would not be.
@@ -385,7 +385,7 @@ namespace CstmFrickBrd.View {
                     Name = String.Format("B_{0}_{1}", point.X, point.Y),
                     Background = new SolidColorBrush(Color.FromArgb(0x01, 0x00, 0x00, 0x00)), 
                 };
-                b.TouchDown += gridLable_TouchDown;
+                b.TouchDown += gridLabel_TouchDown;
                 b.TouchLeave += gridLabel_TouchLeave;
                 b.TouchUp += gridLabel_TouchUp;
                 Panel.SetZIndex(b, 9);
@@ -423,7 +423,7 @@ namespace CstmFrickBrd.View {
         private void ChangeVisibleGridInternals() {
             Log.Trace(Def.S_FSTART);
 
-            foreach (var child in gridChilds) {
+            foreach (var child in gridChildren) {
                 UtilWpf.RunAllChild(child, ele => {
                     if (ele is FrameworkElement fwel) {
                         // Every descendant is hidden except those tagged "AlwaysVisible", so only
@@ -437,7 +437,7 @@ namespace CstmFrickBrd.View {
             }
             // This is a substring match. A group name that is a prefix of another, such as "A"
             // within "AB", does not match, because the trailing underscore is part of the pattern.
-            var children = gridChilds.Where(c => c.Name.Contains("L_" + currentState.Item1 + "_"));
+            var children = gridChildren.Where(c => c.Name.Contains("L_" + currentState.Item1 + "_"));
             foreach (var child in children) {
                 var column = (int)child.GetValue(Grid.ColumnProperty);
                 var row = (int)child.GetValue(Grid.RowProperty);
@@ -472,7 +472,7 @@ namespace CstmFrickBrd.View {
             if (point.KeyInfo.LongPress) {
                 WatchLongPress(e.TouchDevice, touchDownTBox);
             }
-            previewCtrl.ShowPrevieWindow(point, Visibility.Visible, e, window);
+            previewCtrl.ShowPreviewWindow(point, Visibility.Visible, e, window);
         }
 
         /// <summary>
@@ -592,7 +592,7 @@ namespace CstmFrickBrd.View {
 
             Log.Debug(Def.S_FSTART);
             BitmapImage bmp = new BitmapImage();
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                  () => {
                      if (string.IsNullOrEmpty(Data.MainFormPicture)) {
                          return;
@@ -604,8 +604,8 @@ namespace CstmFrickBrd.View {
                  },
                 ex => ex.ToString()
             );
-            window.Dispatcher.Invoke((Action)(() => {
-                UtilExcept.Catch2(
+            window.Dispatcher.Invoke(() => {
+                UtilExcept.CatchAndShow(
                     () => {
                         var image = window.FindName("BgImage");
                         if (image == null) {
@@ -615,7 +615,7 @@ namespace CstmFrickBrd.View {
                     },
                     ex => ex.ToString()
                 );
-            }));
+            });
             Log.Debug(Def.S_FEND);
 
         }
@@ -624,19 +624,17 @@ namespace CstmFrickBrd.View {
         /// プレビューウインドウを作る。
         /// </summary>
         public void BuildPreviewWindow() {
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                () => {
                    //プレビューウインドウを作る。
-                   var file_nm = Data.PreviewDesignXaml;
-                   var wnd = UtilConfDir.ReadXaml(Path.Combine(UtilConfDir.PreviewDesignXmlDir, file_nm)) as Window;
+                   var fileName = Data.PreviewDesignXaml;
+                   var wnd = UtilConfDir.ReadXaml(Path.Combine(UtilConfDir.PreviewDesignXamlDir, fileName)) as Window;
 
                    previewCtrl = new PreviewController(wnd) { Topmost = true };
 
                    MakePreviewWindowInfo();
 
-                   double top = window.Top;
-                   double left = window.Left;
-                   previewCtrl.ShowHiddlen(top, left );
+                   previewCtrl.ShowHidden(window.Top, window.Left);
                },
                ex => ex.ToString()
             );
@@ -685,7 +683,7 @@ namespace CstmFrickBrd.View {
                     // The touchpad form is shown once and then hidden. Per the note above, it must
                     // be activated before it loses focus.
                     touchPad.Visible = false;
-                    AspectRate = new WinApiFormAspect(window) { FunCSyncFlag = () => { return Data.MainWindowAspectRateFixed; } };
+                    AspectRate = new WinApiFormAspect(window) { FuncSyncFlag = () => { return Data.MainWindowAspectRateFixed; } };
                     DisableFeedback(window);
                     InitEventHandler();
                     Log.Debug(Def.S_FEND);
@@ -756,7 +754,7 @@ namespace CstmFrickBrd.View {
             if (window.WindowState == WindowState.Minimized) {
                 touchPad.ChangeStateMinimize();
             } else {
-                touchPad.ChangeStateNomal();
+                touchPad.ChangeStateNormal();
                 SetTouchPadLocation();
             }
         }
@@ -776,8 +774,7 @@ namespace CstmFrickBrd.View {
             if (currentState == null) {
                 //1つしか定義されていない時。
                 var grp = Enumerable.FirstOrDefault(AppData.Conf.Groups);
-                var tuple = new Tuple<string, ImeMode>(grp.Name, UtilImeMode.StrToImeMode(grp.ImeMode));
-                currentState = tuple;
+                currentState = new Tuple<string, ImeMode>(grp.Name, UtilImeMode.StrToImeMode(grp.ImeMode));
             }
 
             // When no group is set, English is the expected mode. The flip key is sent only if the
@@ -807,13 +804,13 @@ namespace CstmFrickBrd.View {
             // to sending KeyStr as a key string.
             if (ki.Code > 0) {
                 //定義名の場合。
-                Log.Trace(string.Format("sendKey={0}", ki.Code));
+                Log.Trace(string.Format("SendKey={0}", ki.Code));
                 switch (ki.Code) {
                     case 1024: //言語切り替え処理。
                         ChangeLang();
                         break;
                     case 1025: //前の文字を大文字に変換処理。
-                        changeBigBeforeChar();
+                        ChangeBigBeforeChar();
                         break;
                     case 1026: //複数個文字を変すえる。
                         UtilKeys.ChangeBigBeforeChar();
@@ -834,19 +831,19 @@ namespace CstmFrickBrd.View {
                         UtilKeys.SendWait("+( )");
                         break;
                     case 1070: //実行ファイルを起動する。
-                        RunExternalExe(ki.Luncher, ki.Args);
+                        RunExternalExe(ki.Launcher, ki.Args);
                         break;
                     case 1080: //前回のキーを再送信する。
                         Rerun();
                         break;
                     default: //それ以外はキーが押されたら、内部フラグON。キーが上がったら、内部フラグOFF。
-                        UtilKeys.Send2(ki.Code, ki.Pressed, onChangeKeyFlag);
+                        UtilKeys.SendVirtualKey(ki.Code, ki.Pressed, OnChangeKeyFlag);
                         break;
                 }
             } else {
                 //キーボードコードの場合。
-                Log.Trace("sendKey=" + ki.KeyStr);
-                UtilKeys.Send(ki.KeyStr, onChangeKeyFlag);
+                Log.Trace("SendKey=" + ki.KeyStr);
+                UtilKeys.Send(ki.KeyStr, OnChangeKeyFlag);
             }
         }
 
@@ -858,9 +855,9 @@ namespace CstmFrickBrd.View {
             SendKey(PrevKeyInfo);
         }
 
-        private void RunExternalExe(string luncher, string args) {
-            Log.Trace(luncher + ":" + args);
-            System.Diagnostics.Process.Start(luncher, args);
+        private void RunExternalExe(string launcher, string args) {
+            Log.Trace(launcher + ":" + args);
+            System.Diagnostics.Process.Start(launcher, args);
         }
 
         private void Close() {
@@ -873,16 +870,16 @@ namespace CstmFrickBrd.View {
             //normal化しないと、起動時に最小化で起動する。
             window.WindowState = WindowState.Normal;
             //input reset
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                 () => UtilKeys.ClearPressed(),
                 ex => ex.Message
             );
             //終了処理。
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                 () => previewCtrl.Close(),
                 ex => ex.Message
             );
-            UtilExcept.Catch2(
+            UtilExcept.CatchAndShow(
                 () => touchPad?.Close(),
                 ex => ex.Message
             );
@@ -906,31 +903,31 @@ namespace CstmFrickBrd.View {
             Size sizeNow = new Size(window.Width, window.Height);
             // This only marks the size as changed. The actual font resize happens later in the
             // polling loop in ChangeLoopSize.
-            if (PrevWindowsize == sizeNow) {
+            if (PrevWindowSize == sizeNow) {
                 return;
             }
             isFormSizeChanged = true;
-            PrevWindowsize = sizeNow;
+            PrevWindowSize = sizeNow;
         }
 
         /// <summary>
         /// [漢字変換禁止→漢字変換あり]に変換する。
         /// </summary>
         private void SendKeyKanji() {
-            UtilKeys.Send2(25, false, onChangeKeyFlag);
+            UtilKeys.SendVirtualKey(25, false, OnChangeKeyFlag);
         }
 
         /// <summary>
         /// 前の文字を大文字にする動作
         /// </summary>
         /// <returns></returns>
-        public void changeBigBeforeChar() {
+        public void ChangeBigBeforeChar() {
 
-            //phase1. 直前の文字をカナに置き換える。
+            //直前の文字をカナに置き換える。
             UtilKeys.SendWait("+{LEFT}");
             // Key 28 is sent between selecting the previous character and the F9/F8 conversion.
-            UtilKeys.Send2(28, false, onChangeKeyFlag);
-            //phase3. カナに置き換える。
+            UtilKeys.SendVirtualKey(28, false, OnChangeKeyFlag);
+            //カナに置き換える。
             UtilKeys.SendWait("{F9}{F8}{F8}{ENTER}");
         }
 
@@ -939,7 +936,7 @@ namespace CstmFrickBrd.View {
         /// </summary>
         /// <param name="textBlockName"></param>
         /// <param name="flag"></param>
-        public void onChangeKeyFlag(String textBlockName, bool flag) {
+        public void OnChangeKeyFlag(String textBlockName, bool flag) {
             var obj = window.FindName(textBlockName);
             if (obj == null) {
                 return;

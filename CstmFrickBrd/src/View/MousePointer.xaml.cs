@@ -7,7 +7,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using UtilException = CstmFrickBrd.Util.UtilExcept;
+using CstmFrickBrd.Util;
 
 namespace CstmFrickBrd.View {
     /// <summary>
@@ -29,9 +29,9 @@ namespace CstmFrickBrd.View {
         private void Window_Loaded(object sender, RoutedEventArgs e) {
             // Errors while building the cursor image go to the second delegate as text instead of
             // leaving the Loaded handler.
-            UtilException.Catch2(
+            UtilExcept.CatchAndShow(
                 () => {
-                    loadCursor();
+                    LoadCursor();
                 },
                 ex => {
                     return ex.ToString();
@@ -42,7 +42,7 @@ namespace CstmFrickBrd.View {
         /// <summary>
         /// カーソルを読み込む
         /// </summary>
-        private void loadCursor() {
+        private void LoadCursor() {
 
             // Draws the system hand cursor into a 20x20 bitmap, which is shown as a WPF image
             // instead of the real cursor.

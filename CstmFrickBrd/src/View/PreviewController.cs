@@ -48,8 +48,8 @@ namespace CstmFrickBrd.View {
         /// value, so a real resource must not equal it.
         /// </summary>
         public static readonly System.Windows.Point NonDefPoint = new System.Windows.Point(999999, 999999);
-        public static readonly string ResKeyRalativeFromFinger = "RelativeFromFinger";
-        private static readonly string ResKeyRalativeFromWindow = "RelativeFromWindow";
+        public static readonly string ResKeyRelativeFromFinger = "RelativeFromFinger";
+        private static readonly string ResKeyRelativeFromWindow = "RelativeFromWindow";
         private static readonly string ResKeyAbs = "Absolute";
 
         private System.Windows.Window preview;
@@ -83,8 +83,8 @@ namespace CstmFrickBrd.View {
             TextBlockRight = this.preview.FindName(NameRight) as System.Windows.Controls.TextBlock;
             TextBlockDown = this.preview.FindName(NameDown) as System.Windows.Controls.TextBlock;
 
-            this.RelativeFingerPoint = FindPointSetting(preview, ResKeyRalativeFromFinger);
-            this.RelativeWindowPoint = FindPointSetting(preview, ResKeyRalativeFromWindow);
+            this.RelativeFingerPoint = FindPointSetting(preview, ResKeyRelativeFromFinger);
+            this.RelativeWindowPoint = FindPointSetting(preview, ResKeyRelativeFromWindow);
             this.AbsPoint            = FindPointSetting(preview, ResKeyAbs);
             // A fixed absolute position is applied once here; finger- and window-relative
             // positions are applied later on each move or touch.
@@ -156,7 +156,7 @@ namespace CstmFrickBrd.View {
             // every text fits.
             val.Preview.FontSize = fontSizeList.Min();
         }
-        public void ShowHiddlen(double windowTop, double windowLeft) {
+        public void ShowHidden(double windowTop, double windowLeft) {
 
             if(this.content == null) {
                 return;
@@ -195,7 +195,7 @@ namespace CstmFrickBrd.View {
         /// タッチダウンでPreviewを転送したキーに調整する
         /// </summary>
         /// <param name="val">タッチ座標のキー情報</param>
-        public void ShowPrevieWindow(PointInfo val,Visibility vis, System.Windows.Input.TouchEventArgs touchArgs, Window mainWin) {
+        public void ShowPreviewWindow(PointInfo val,Visibility vis, System.Windows.Input.TouchEventArgs touchArgs, Window mainWin) {
 
             if(this.content == null) {
                 return;

@@ -68,7 +68,7 @@ namespace CstmFrickBrd.View
       // Designフォルダ内の各xamlデータをコンボボックスに追加
       cmBxMainDesignXaml.ItemsSource = UtilConfDir.GetDesignXamlList();
       // Designフォルダ内の各keyConfig.xamlデータをコンボボックスに追加
-      cmBxKeyDesign.ItemsSource = UtilConfDir.GetKeyXmalList();
+      cmBxKeyDesign.ItemsSource = UtilConfDir.GetKeyXamlList();
       // Xmlフォルダ内のxmlデータをコンボボックスに追加
       cmBxKeyConfig.ItemsSource = UtilConfDir.GetXmlList();
       // プレビューフォーム用xamlデータをコンボボックスに追加
@@ -222,7 +222,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">RequestNavigateEventArgs</param>
     private void RequestNavigate( object sender, System.Windows.Navigation.RequestNavigateEventArgs e )
     {
-      UtilExcept.Catch2(() => RequestNavigate(e), ex => Properties.Resources.MsgErrOpenSaveDataFile + ex.Message);
+      UtilExcept.CatchAndShow(() => RequestNavigate(e), ex => Properties.Resources.MsgErrOpenSaveDataFile + ex.Message);
     }
 
     /// <summary>
@@ -246,7 +246,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void ClickBtnSlider( object sender, RoutedEventArgs e )
     {
-      UtilExcept.Catch2(() => ChangeSliderOnPressButton(sender, e), ex => ex.ToString());
+      UtilExcept.CatchAndShow(() => ChangeSliderOnPressButton(sender, e), ex => ex.ToString());
     }
 
     /// <summary>
@@ -557,7 +557,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void SldrTouchPadSizeX_ValueChanged( object sender, RoutedPropertyChangedEventArgs<double> e )
     {
-      UtilExcept.Catch2(() => ChangeTouchPadSizeX(e), ex => ex.ToString());
+      UtilExcept.CatchAndShow(() => ChangeTouchPadSizeX(e), ex => ex.ToString());
     }
 
     /// <summary>
@@ -567,7 +567,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void SldrTouchPadSizeY_ValueChanged( object sender, RoutedPropertyChangedEventArgs<double> e )
     {
-      UtilExcept.Catch2(() => ChangeTouchPadSizeY(e), ex => ex.ToString());
+      UtilExcept.CatchAndShow(() => ChangeTouchPadSizeY(e), ex => ex.ToString());
     }
 
     /// <summary>
@@ -577,7 +577,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void BtnSave_Click( object sender, RoutedEventArgs e )
     {
-      UtilExcept.Catch2(() => SaveFile(), ex => Properties.Resources.MsgErrWriteSaveDataFile + ex.Message);
+      UtilExcept.CatchAndShow(() => SaveFile(), ex => Properties.Resources.MsgErrWriteSaveDataFile + ex.Message);
     }
 
     /// <summary>
@@ -587,7 +587,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void BtnCancel_Click( object sender, RoutedEventArgs e )
     {
-      UtilExcept.Catch2(() => Close(), ex => Properties.Resources.MsgErrCloseSettingForm + ex.Message);
+      UtilExcept.CatchAndShow(() => Close(), ex => Properties.Resources.MsgErrCloseSettingForm + ex.Message);
     }
 
     /// <summary>
@@ -597,7 +597,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void CmBxMainPicture_SelectionChanged( object sender, SelectionChangedEventArgs e )
     {
-      UtilExcept.Catch2(() => ChangePicture(), ex => ex.ToString());
+      UtilExcept.CatchAndShow(() => ChangePicture(), ex => ex.ToString());
     }
 
     /// <summary>
@@ -607,7 +607,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void SettingForm_Closed( object sender, EventArgs e )
     {
-      UtilExcept.Catch2(() => CloseForm(), ex => ex.ToString());
+      UtilExcept.CatchAndShow(() => CloseForm(), ex => ex.ToString());
     }
 
     /// <summary>
@@ -617,7 +617,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void ChkMainFixRate_Checked( object sender, RoutedEventArgs e )
     {
-      UtilExcept.Catch2(() => ChangeMainFormChecked(), ex => ex.ToString());
+      UtilExcept.CatchAndShow(() => ChangeMainFormChecked(), ex => ex.ToString());
     }
 
     /// <summary>
@@ -627,7 +627,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void ChkMainFixRate_Unchecked( object sender, RoutedEventArgs e )
     {
-      UtilExcept.Catch2(() => ChangeMainFormUnChecked(), ex => ex.ToString());
+      UtilExcept.CatchAndShow(() => ChangeMainFormUnChecked(), ex => ex.ToString());
     }
 
     /// <summary>
@@ -637,7 +637,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void ChkTpadFixRate_Checked( object sender, RoutedEventArgs e )
     {
-      UtilExcept.Catch2(() => ChangeTpadFormChecked(), ex => ex.ToString());
+      UtilExcept.CatchAndShow(() => ChangeTpadFormChecked(), ex => ex.ToString());
     }
 
     /// <summary>
@@ -647,7 +647,7 @@ namespace CstmFrickBrd.View
     /// <param name="e">イベント引数</param>
     private void ChkTpadFixRate_Unchecked( object sender, RoutedEventArgs e )
     {
-      UtilExcept.Catch2(() => ChangeTpadFormUnChecked(), ex => ex.ToString());
+      UtilExcept.CatchAndShow(() => ChangeTpadFormUnChecked(), ex => ex.ToString());
     }
 
     /// <summary>
@@ -658,7 +658,7 @@ namespace CstmFrickBrd.View
     private void settingForm_ContentRendered( object sender, EventArgs e )
     {
       // Init runs on ContentRendered rather than in the constructor.
-      UtilExcept.Catch2(() => Init(), ex => ex.ToString());
+      UtilExcept.CatchAndShow(() => Init(), ex => ex.ToString());
     }
 
     #endregion

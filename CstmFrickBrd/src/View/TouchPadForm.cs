@@ -33,15 +33,15 @@ namespace CstmFrickBrd.View {
             Size = new System.Drawing.Size(300, 120);
 
             var warp = new TouchPadMouseWarp { Dock = DockStyle.Fill, TouchPadForm = this };
-            var vertical = new TouchPadScroll { Dock = DockStyle.Right, Width = ScrollBarSize, HorizonScroll = false };
-            var horizon = new TouchPadScroll { Dock = DockStyle.Bottom, Height = ScrollBarSize, HorizonScroll = true };
+            var vertical = new TouchPadScroll { Dock = DockStyle.Right, Width = ScrollBarSize, HorizontalScroll = false };
+            var horizon = new TouchPadScroll { Dock = DockStyle.Bottom, Height = ScrollBarSize, HorizontalScroll = true };
             vertical.BackColor = horizon.BackColor = System.Drawing.SystemColors.ControlDark;
             // Fill is added first so the docked strips take their edges before it.
             Controls.Add(warp);
             Controls.Add(vertical);
             Controls.Add(horizon);
 
-            AspectRate = new WinApiFormAspect(this) { FunCSyncFlag = () => Save.Data.TouchPadAspectRateFixed };
+            AspectRate = new WinApiFormAspect(this) { FuncSyncFlag = () => Save.Data.TouchPadAspectRateFixed };
         }
 
         protected override bool ShowWithoutActivation => true;
@@ -64,7 +64,7 @@ namespace CstmFrickBrd.View {
         /// <summary>
         /// メイン画面の復帰に追従する。
         /// </summary>
-        public void ChangeStateNomal() {
+        public void ChangeStateNormal() {
             WindowState = FormWindowState.Normal;
         }
     }

@@ -23,7 +23,7 @@ namespace CstmFrickBrd.View {
         /// <summary>
         /// 垂直スクロールだったら false、水平は true
         /// </summary>
-        public bool HorizonScroll { get; set; }
+        public bool HorizontalScroll { get; set; }
 
         /// <summary>
         /// 親キー
@@ -60,7 +60,7 @@ namespace CstmFrickBrd.View {
                 //ポインタ操作
                 //-------------------------------
                 case WM_POINTERDOWN:
-                    if(HorizonScroll) {
+                    if(HorizontalScroll) {
                         // Horizontal scrolling follows X (low word); vertical scrolling follows Y
                         // (high word).
                         beforeTouch = WinApi.LoWord(m.LParam.ToInt32());
@@ -72,7 +72,7 @@ namespace CstmFrickBrd.View {
                     counter = 0;
                     break;
                 case WM_POINTERUPDATE:
-                    var afterTouch = HorizonScroll ? WinApi.LoWord(m.LParam.ToInt32()) : WinApi.HiWord(m.LParam.ToInt32());
+                    var afterTouch = HorizontalScroll ? WinApi.LoWord(m.LParam.ToInt32()) : WinApi.HiWord(m.LParam.ToInt32());
                     TouchScroll(afterTouch);
                     m.Result = Def.MouseEat;
                     break;
@@ -109,7 +109,7 @@ namespace CstmFrickBrd.View {
             // Moves the pointer to one pixel right of the last pad position, so the wheel input
             // goes to the window under it.
             WinApi.MoveMouse(TouchPadForm.MouseX + 1, TouchPadForm.MouseY);
-            if(HorizonScroll) {
+            if(HorizontalScroll) {
                 WinApi.WheelX(delta * ratio);
             } else {
                 WinApi.WheelY(delta * ratio);
