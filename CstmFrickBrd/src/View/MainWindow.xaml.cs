@@ -804,7 +804,7 @@ namespace CstmFrickBrd.View {
             // to sending KeyStr as a key string.
             if (ki.Code > 0) {
                 //定義名の場合。
-                Log.Trace(string.Format("SendKey={0}", ki.Code));
+                Log.Trace(string.Format("sendKey={0}", ki.Code));
                 switch (ki.Code) {
                     case 1024: //言語切り替え処理。
                         ChangeLang();
@@ -842,7 +842,7 @@ namespace CstmFrickBrd.View {
                 }
             } else {
                 //キーボードコードの場合。
-                Log.Trace("SendKey=" + ki.KeyStr);
+                Log.Trace("sendKey=" + ki.KeyStr);
                 UtilKeys.Send(ki.KeyStr, OnChangeKeyFlag);
             }
         }
